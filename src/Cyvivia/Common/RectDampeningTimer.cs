@@ -453,7 +453,7 @@ namespace Cyvivia.Common
 				// to go faster than a certain double.
 				// Calculate the vector that can travel 1 unit in the direction of the new velocity and then multiple the
 				// distance moved in this direction with the TerminalVelocity
-				newVelocity = newVelocity * ((Math.Abs(currentVelocity.Length) > terminalVelocity) ? terminalVelocity / Math.Abs(currentVelocity.Length) : 1);
+				newVelocity = newVelocity * ((Math.Abs(newVelocity.Length) > terminalVelocity) ? terminalVelocity / Math.Abs(newVelocity.Length) : 1);
 
 				// Finally update the value
 				newValue = currentValue + newVelocity;

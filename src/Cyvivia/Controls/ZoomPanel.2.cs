@@ -9,5 +9,5 @@ namespace Cyvivia.Controls
     /// <summary>
     /// Event handler definition for ViewboxChanged event
     /// </summary>
-    public delegate void RectChangedEventHandler(object sender, RectChangedEventArgs e);
+    public delegate void RectChangedEventHandler(object sender, ActualViewboxChangedEventArgs e);
 }

@@ -1181,9 +1181,10 @@ namespace Cyvivia.Controls
                     UpdateZoomPanelSize();
                     
                     // For custom content, the bounds are derived from the panel size and the
-                    // current viewbox rather than from the ViewboxEx.
+                    // current viewbox rather than from the ViewboxEx; the content origin is at
+                    // minus the viewbox offset in content pixels, as ViewboxEx places it.
                     if (RectGeometry.IsValidSize(_zoomPanelSize))
-                        result = new Rect((_zoomPanelSize.Width / _currentViewbox.X), (_zoomPanelSize.Height / _currentViewbox.Y), (_zoomPanelSize.Width / _currentViewbox.Width), (_zoomPanelSize.Height / _currentViewbox.Height));
+                        result = new Rect((-_currentViewbox.X * _zoomPanelSize.Width / _currentViewbox.Width), (-_currentViewbox.Y * _zoomPanelSize.Height / _currentViewbox.Height), (_zoomPanelSize.Width / _currentViewbox.Width), (_zoomPanelSize.Height / _currentViewbox.Height));
                     else
                         result = Rect.Empty;
                 }
@@ -3165,10 +3166,8 @@ namespace Cyvivia.Controls
         {
             UpdateZoomPanelSize();
 
-            // This passes the offset of the point from the centre, not the point itself, to
-            // ZoomAtMousePosition, which treats its argument as a position from the panel's
-            // top-left corner.
-            var absolutePosition = new Point(_zoomPanelSize.Width * (0.5 - relativeMousePosition.X), _zoomPanelSize.Height * (0.5 - relativeMousePosition.Y));
+            // ZoomAtMousePosition takes a position from the panel's top-left corner.
+            var absolutePosition = new Point(_zoomPanelSize.Width * relativeMousePosition.X, _zoomPanelSize.Height * relativeMousePosition.Y);
             ZoomAtMousePosition(zoomFactor, absolutePosition);
         }
 

@@ -133,7 +133,7 @@ namespace Cyvivia.Controls
                 {
                     // When the value is null, the ZoomPanel's own enabled state, wheel setting and
                     // zoom mode apply. An explicit false always disables wheel zoom.
-                    return IsMouseWheelZoomEnabled == null && TargetZoomPanel.IsEnabled && TargetZoomPanel.IsMouseWheelZoomEnabled && TargetZoomPanel.ZoomMode != ZoomPanel.ZoomModeType.Disabled;
+                    return IsMouseWheelZoomEnabled == null && TargetZoomPanel.IsEnabled && TargetZoomPanel.IsMouseWheelZoomEnabled && TargetZoomPanel.ZoomMode != ZoomPanel.ZoomModeType.None;
                 }
                 else
                 {
@@ -157,7 +157,7 @@ namespace Cyvivia.Controls
                     return true;
 
                 // If minimap IsMovingViewboxEnabled is null -> use IsEnabled and ZoomMode from ZoomPanel otherwise the minimap could not be moved
-                return !(IsMovingViewboxEnabled.HasValue && !IsMovingViewboxEnabled.Value) && TargetZoomPanel.IsEnabled && TargetZoomPanel.ZoomMode != ZoomPanel.ZoomModeType.Disabled;
+                return !(IsMovingViewboxEnabled.HasValue && !IsMovingViewboxEnabled.Value) && TargetZoomPanel.IsEnabled && TargetZoomPanel.ZoomMode != ZoomPanel.ZoomModeType.None;
             }
         }
         #endregion
@@ -261,8 +261,9 @@ namespace Cyvivia.Controls
             {
                 usedViewboxEx = zoomPanel.UsedViewboxEx;
 
-                // Set default value to viewbox so the mini map shows the whole image:
-                if (zoomPanel.Viewbox != ViewboxEx.DefaultViewbox)
+                // Take the panel's viewbox, also when it is the default one and DEFAULT_VIEWBOX was
+                // set while waiting for the panel to load (else the rectangle could not be dragged):
+                if (Viewbox != zoomPanel.Viewbox)
                     Viewbox = zoomPanel.Viewbox;
 
                 zoomPanel.ZoomModeChanged += _zoomModeHelperZoomModeChangedHandler;

@@ -99,11 +99,20 @@ namespace Cyvivia.Controls
 
 
             // Set CommandTarget on the navigation circle
-            if (zoomPanelNavigator.UsedNavigationCircle != null)
+            zoomPanelNavigator.SetNavigationCircleCommandTarget(newTargetZoomPanel);
+        }
+
+        /// <summary>
+        /// Called when the target changes and on Loaded, because a target set before the circle's
+        /// template was applied had no buttons to reach yet.
+        /// </summary>
+        private void SetNavigationCircleCommandTarget(ZoomPanel newTargetZoomPanel)
+        {
+            if (UsedNavigationCircle != null)
             {
                 // The circle buttons send their commands to the target panel. When the target is
                 // cleared, a null CommandTarget is assigned to them too.
-                var navigationCircle = zoomPanelNavigator.UsedNavigationCircle;
+                var navigationCircle = UsedNavigationCircle;
                 
                 if (navigationCircle.CenterButton != null)
                     navigationCircle.CenterButton.CommandTarget = newTargetZoomPanel;
@@ -328,7 +337,7 @@ namespace Cyvivia.Controls
             // Mirror of the MinZoomFactor rule: MaxZoomFactor must stay strictly above
             // MinZoomFactor, so lowering both limits has to set MinZoomFactor first.
             if (newMaxZoomFactor <= zoomPanelNavigator.MinZoomFactor)
-                throw new ArgumentOutOfRangeException($"MaxZoomFactor ({newMaxZoomFactor:0.0}) must be smaller than MinZoomFactor ({zoomPanelNavigator.MinZoomFactor:0.0})!");
+                throw new ArgumentOutOfRangeException($"MaxZoomFactor ({newMaxZoomFactor:0.0}) must be larger than MinZoomFactor ({zoomPanelNavigator.MinZoomFactor:0.0})!");
 
             if (zoomPanelNavigator.ZoomFactor > newMaxZoomFactor)
                 zoomPanelNavigator.ZoomFactor = newMaxZoomFactor;
@@ -477,6 +486,7 @@ namespace Cyvivia.Controls
                     TargetZoomPanel = FindZoomPanel();
             }
 
+            SetNavigationCircleCommandTarget(TargetZoomPanel);
             UpdateSliderPosition();
             UpdateSliderTicks();
         }

@@ -61,6 +61,14 @@ namespace Cyvivia.Licensing.ZoomPanel
                 _licenseData = newLicenseData;
         }
 
+        /// <summary>
+        /// The owner, type and key stored by SetLicense, or null when it was not called.
+        /// </summary>
+        internal static string[] LicenseData
+        {
+            get { lock (_locker) return _licenseData; }
+        }
+
         // (Not thread safe - needs to be called in SetLicense method)
         private static int TryGetLicenseTypeValue(string licenseTypeName)
         {
