@@ -30,7 +30,6 @@ namespace Cyvivia.Controls
 
         private Panel _mapGrid;
         private readonly VisualBrush _mapBrush;
-        private UIElement _mapImageElement;
         private Rect _viewbox = ViewboxEx.DefaultViewbox;
         private bool? _isMovingViewboxEnabled;
 
@@ -90,10 +89,9 @@ namespace Cyvivia.Controls
         /// </summary>
         public UIElement MapImageElement
         {
-            get { return _mapImageElement; }
+            get { return _mapBrush.Visual as UIElement; }
             set
             {
-                _mapImageElement = value;
                 _mapBrush.Visual = value;
                 UpdateRectangle();
             }
