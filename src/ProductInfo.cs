@@ -75,7 +75,7 @@ internal static class ProductInfo {
         // instead of starting a second one.
         string utmUrlChar = url.IndexOf('?') == -1 ? "?" : "&";
 
-        return $"{url}{utmUrlChar}utm_source={ProductInfo.AssemblyName}{utmSourceSuffix}&utm_medium=app&utm_campaign={utmCampaign}{utmContent}";
+        return $"{url}{utmUrlChar}utm_source={ProductInfo.AssemblyName}{utmSourceSuffix}&utm_medium=app&utm_campaign={utmCampaign}{(string.IsNullOrEmpty(utmContent) ? "" : "&utm_content=" + utmContent)}";
     }
 
     [SecurityCritical]

@@ -91,16 +91,10 @@ internal static class RectGeometry
     {
         var windowsRect = rect;
 
-        if (zoomFactor > 1)
-        {
-            windowsRect.Y *= zoomFactor;
-            windowsRect.Height *= zoomFactor;
-        }
-        else
-        {
-            windowsRect.X /= zoomFactor;
-            windowsRect.Width /= zoomFactor;
-        }
+        windowsRect.X *= zoomFactor;
+        windowsRect.Y *= zoomFactor;
+        windowsRect.Width *= zoomFactor;
+        windowsRect.Height *= zoomFactor;
 
         return windowsRect;
     }

@@ -51,8 +51,9 @@ internal class RenderAnimation {
         Progress = 0;
 
         m_startTime = DateTime.Now; // hold start time to have time values increase independent from frame rate
-        // Calling Start while already running adds the handler a second time, and Stop removes
-        // only one of them.
+        // The handler is removed first, so calling Start while already running does not add it
+        // a second time that Stop would leave attached.
+        System.Windows.Media.CompositionTarget.Rendering -= m_renderingCutMove;
         System.Windows.Media.CompositionTarget.Rendering += m_renderingCutMove;
 
         IsRunning = true;

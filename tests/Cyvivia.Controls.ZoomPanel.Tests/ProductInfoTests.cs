@@ -31,7 +31,7 @@ namespace Cyvivia.Controls.ZoomPanel.Tests
         public void AddUtmParameters_StartsOrExtendsTheQueryString()
         {
             Assert.Equal("https://a.example/p?utm_source=Cyvivia.Controls.ZoomPanel-dialog&utm_medium=app&utm_campaign=license&utm_content=x",
-                         Call("AddUtmParameters", "https://a.example/p", "-dialog", "license", "&utm_content=x"));
+                         Call("AddUtmParameters", "https://a.example/p", "-dialog", "license", "x"));
 
             Assert.Equal("https://a.example/p?id=1&utm_source=Cyvivia.Controls.ZoomPanel&utm_medium=app&utm_campaign=c",
                          Call("AddUtmParameters", "https://a.example/p?id=1", "", "c", ""));

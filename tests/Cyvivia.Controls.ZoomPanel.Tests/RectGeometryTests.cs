@@ -31,5 +31,12 @@ namespace Cyvivia.Controls.ZoomPanel.Tests
             Assert.True((bool)Call("IsFiniteNumber", -1e300));
             Assert.False((bool)Call("IsFiniteNumber", double.NegativeInfinity));
         }
+
+        [Fact]
+        public void ScaleRectForZoom_ScalesBothAxesByTheFactor_AboveAndBelowOne()
+        {
+            Assert.Equal(new Rect(2, 4, 6, 8), Call("ScaleRectForZoom", new Rect(1, 2, 3, 4), 2.0));
+            Assert.Equal(new Rect(0.5, 1, 1.5, 2), Call("ScaleRectForZoom", new Rect(1, 2, 3, 4), 0.5));
+        }
     }
 }

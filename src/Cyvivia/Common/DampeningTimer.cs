@@ -229,14 +229,15 @@ namespace Cyvivia.Common
         public void Start()
         {
 			// This resets the position and velocity, so calling Start while running restarts from
-			// the start value. It also adds the rendering handler again, which can attach it
-			// twice.
+			// the start value. The rendering handler is removed before it is added, so it is
+			// never attached twice.
 			_currentValue = _startValue;
 			_currentVelocity = 0;
 
 			_lastPassedTicksCount = 0;
 
 			_previousTicks = 0;
+			CompositionTarget.Rendering -= _OnRenderingLocDelegate;
 			CompositionTarget.Rendering += _OnRenderingLocDelegate;
 
             _IsRunningFlag = true;

@@ -230,6 +230,8 @@ namespace Cyvivia.Common
 
 			_lastPassedTicksCount = 0;
 			_previousTicks = 0;
+			// Removed first, so a Start while running does not attach the handler twice.
+			CompositionTarget.Rendering -= _OnRenderingLocDelegate;
 			CompositionTarget.Rendering += _OnRenderingLocDelegate;
 
             _IsRunningFlag = true;

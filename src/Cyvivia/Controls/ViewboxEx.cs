@@ -735,16 +735,19 @@ namespace Cyvivia.Controls
         /// <param name="offset">The offset to set.</param>
         public void SetHorizontalOffset(double offset)
         {
-            // The offset becomes the viewbox X in extent-relative units. Setting Viewbox triggers
-            // a measure, and the next arrange updates the scroll offset.
-            this.Viewbox = new Rect(offset / this.ExtentWidth, this.Viewbox.Y, this.Viewbox.Width, this.Viewbox.Height);
+            // The offset is the left of the actual viewbox, which is centred on the viewbox, in
+            // content-relative units; the viewbox X is taken from it and turned into ViewboxUnits.
+            // Setting Viewbox triggers a measure, and the next arrange updates the scroll offset.
+            Rect relativeViewbox = this.GetRelativeViewbox();
+            this.Viewbox = new Rect((offset / this.ExtentWidth + (this.ViewportWidth - relativeViewbox.Width) / 2.0) * this.Viewbox.Width / relativeViewbox.Width, this.Viewbox.Y, this.Viewbox.Width, this.Viewbox.Height);
         }
 
         /// <summary>Sets the vertical offset to the specified value.</summary>
         /// <param name="offset">The offset to set.</param>
         public void SetVerticalOffset(double offset)
         {
-            this.Viewbox = new Rect(this.Viewbox.X, offset / this.ExtentHeight, this.Viewbox.Width, this.Viewbox.Height);
+            Rect relativeViewbox = this.GetRelativeViewbox();
+            this.Viewbox = new Rect(this.Viewbox.X, (offset / this.ExtentHeight + (this.ViewportHeight - relativeViewbox.Height) / 2.0) * this.Viewbox.Height / relativeViewbox.Height, this.Viewbox.Width, this.Viewbox.Height);
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]

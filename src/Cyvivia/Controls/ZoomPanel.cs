@@ -1579,6 +1579,10 @@ namespace Cyvivia.Controls
                     }
                 }
 
+                // A single item equal to the live state leaves nothing older to go back to.
+                if (_currentIndex >= _items.Count - 1)
+                    return;
+
                 CurrentIndex++;
                 OnCurrentHistoryItemChanged(HistoryItemsChangedEventArgs.HistoryItemsChangeType.MoveBack);
             }
@@ -1847,6 +1851,8 @@ namespace Cyvivia.Controls
                     valueText = (string)desktopKey.GetValue("WheelScrollChars");
                     if (!string.IsNullOrEmpty(valueText))
                         int.TryParse(valueText, out scrollChars);
+
+                    desktopKey.Close();
                 }
             }
             catch
@@ -2224,8 +2230,14 @@ namespace Cyvivia.Controls
                 else
                     viewbox.Viewbox = newViewbox;
 
+                // The flag keeps RotationPropertyChangedCallback from storing a second history
+                // item; the state being left was stored above.
                 if (RotationAngle != newRotationAngle)
+                {
+                    _isOnlyRotationChange = true;
                     RotationAngle = newRotationAngle;
+                    _isOnlyRotationChange = false;
+                }
             }
             else
             {
@@ -3306,10 +3318,16 @@ namespace Cyvivia.Controls
             {
                 // If the button was released where MouseUp is not seen, the first move without a
                 // pressed button ends the drag. Without this, the panel would keep panning, and
-                // history, suspended in StartPanning, would stay suspended. Mouse capture is not
-                // released on this path.
+                // history, suspended in StartPanning, would stay suspended. Mouse capture, the
+                // pan cursor and the zoom rectangle are released here as on MouseUp.
                 if (e.LeftButton != MouseButtonState.Pressed)
                 {
+                    baseZoomPanel.ReleaseMouseCapture();
+                    if (_mouseDown)
+                        SetCursor(panCursor);
+                    if (_zoomRectangleDown)
+                        MakeZoomRectangleInvisible();
+
                     _mouseDown = false;
                     _zoomRectangleDown = false;
 

@@ -88,7 +88,7 @@ namespace Cyvivia.Controls
 
         /// <summary>
         /// Unhooking on unload keeps the ZoomPanel's events from holding this control alive.
-        /// Nothing resubscribes on a later Loaded until the ZoomPanel property changes again.
+        /// A later Loaded subscribes to the same ZoomPanel again.
         /// </summary>
         private void ZoomPanelDump_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -97,6 +97,7 @@ namespace Cyvivia.Controls
 
         private void ZoomPanelDump_Loaded(object sender, RoutedEventArgs e)
         {
+            ZoomPanelPropertyChanged();
             FillValues();
         }
 

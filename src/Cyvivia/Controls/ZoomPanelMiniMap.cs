@@ -328,8 +328,8 @@ namespace Cyvivia.Controls
         }
 
         /// <summary>
-        /// IsEnabled changes only affect the cursor here. Mouse event registration is updated only
-        /// on ZoomMode changes.
+        /// IsEnabled changes of the target update the cursor and the mouse event registration, as
+        /// ZoomMode changes do.
         /// </summary>
         private void TargetZoomPanel_CurrentZoomModeChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
@@ -344,6 +344,8 @@ namespace Cyvivia.Controls
             {
                 strokeRectangle.Cursor = null;
             }
+
+            UpdateRectangleMouseEvents();
         }
 
         private void TargetZoomPanel_ZoomModeChanged(object sender, ZoomModeChangedRoutedEventArgs e)

@@ -306,7 +306,11 @@ namespace Cyvivia.Controls
                 zoomPanelNavigator.UpdateZoomPanelLimits(newMinZoomFactor, zoomPanelNavigator.MaxZoomFactor, true);
 
             
+            // The slider follows the new limits; the flag keeps that move from being taken as the
+            // user's.
+            zoomPanelNavigator._updatingSlider = true;
             zoomPanelNavigator.UpdateSliderPosition();
+            zoomPanelNavigator._updatingSlider = false;
             zoomPanelNavigator.UpdateSliderTicks();
         }
 
@@ -345,7 +349,11 @@ namespace Cyvivia.Controls
             if (zoomPanelNavigator.IsZoomPanelLimitedToMinMaxZoomFactors)
                 zoomPanelNavigator.UpdateZoomPanelLimits(zoomPanelNavigator.MinZoomFactor, newMaxZoomFactor, true);
 
+            // The slider follows the new limits; the flag keeps that move from being taken as the
+            // user's.
+            zoomPanelNavigator._updatingSlider = true;
             zoomPanelNavigator.UpdateSliderPosition();
+            zoomPanelNavigator._updatingSlider = false;
             zoomPanelNavigator.UpdateSliderTicks();
         }
 
