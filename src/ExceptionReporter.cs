@@ -36,5 +36,5 @@ internal class ExceptionReporter {
         }
     }
 
-    private delegate Exception UnhandledExceptionHandler(Exception p0);
+    private delegate Exception UnhandledExceptionHandler(Exception exception);
 }

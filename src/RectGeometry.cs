@@ -129,8 +129,8 @@ internal static class RectGeometry
                 case Stretch.Uniform:
                     // Uniform uses the smaller factor so that the whole content fits. For example,
                     // 400/100 and 400/50 give min(4, 8) = 4.
-                    double mimimum = scaleX < scaleY ? scaleX : scaleY;
-                    scaleX = scaleY = mimimum;
+                    double minimum = scaleX < scaleY ? scaleX : scaleY;
+                    scaleX = scaleY = minimum;
                     break;
                 case Stretch.UniformToFill:
                     // UniformToFill uses the larger factor so that the container is fully covered,

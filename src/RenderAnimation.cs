@@ -5,7 +5,7 @@ using System;
 /// regardless of frame rate.
 /// </summary>
 internal class RenderAnimation {
-    private EventHandler m_renderingCutMove;
+    private EventHandler m_renderingHandler;
     private DateTime m_startTime;
     private double m_currentRelativeTime;
     private bool m_isRunning;
@@ -39,7 +39,7 @@ internal class RenderAnimation {
         IsRunning = false;
         // The handler is cached in a field so the same delegate instance can be removed from
         // CompositionTarget.Rendering later.
-        m_renderingCutMove = OnRendering;
+        m_renderingHandler = OnRendering;
     }
 
     public void Start() {
@@ -53,8 +53,8 @@ internal class RenderAnimation {
         m_startTime = DateTime.Now; // hold start time to have time values increase independent from frame rate
         // The handler is removed first, so calling Start while already running does not add it
         // a second time that Stop would leave attached.
-        System.Windows.Media.CompositionTarget.Rendering -= m_renderingCutMove;
-        System.Windows.Media.CompositionTarget.Rendering += m_renderingCutMove;
+        System.Windows.Media.CompositionTarget.Rendering -= m_renderingHandler;
+        System.Windows.Media.CompositionTarget.Rendering += m_renderingHandler;
 
         IsRunning = true;
     }
@@ -71,7 +71,7 @@ internal class RenderAnimation {
         // Progress is forced to exactly 1 so listeners see the final state even if the last frame
         // overshot or the animation was cut short.
         Progress = 1;
-        System.Windows.Media.CompositionTarget.Rendering -= m_renderingCutMove;
+        System.Windows.Media.CompositionTarget.Rendering -= m_renderingHandler;
         // With isComplete false the animation stops silently; Completed is raised only for a
         // normal finish.
         if (isComplete && Completed != null) {

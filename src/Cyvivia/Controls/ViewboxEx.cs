@@ -602,8 +602,8 @@ namespace Cyvivia.Controls
             if (child != null)
             {
                 Transform rectTransform = this.CreateContentTransform(viewbox, arrangeSize, child.DesiredSize, rotationAngle);
-                Rect rect2 = this.GetContentBounds(rectTransform);
-                rect = new Rect(-rect2.X / rect2.Width, -rect2.Y / rect2.Height, arrangeSize.Width / rect2.Width, arrangeSize.Height / rect2.Height);
+                Rect contentBounds = this.GetContentBounds(rectTransform);
+                rect = new Rect(-contentBounds.X / contentBounds.Width, -contentBounds.Y / contentBounds.Height, arrangeSize.Width / contentBounds.Width, arrangeSize.Height / contentBounds.Height);
             } else
                 rect = Rect.Empty;
             
@@ -621,8 +621,8 @@ namespace Cyvivia.Controls
             if (child == null)
                 return Rect.Empty;
             Size desiredSize = child.DesiredSize;
-            Point point1 = new Point(0.0, 0.0);
-            Point point2 = new Point(desiredSize.Width, desiredSize.Height);
+            Point topLeft = new Point(0.0, 0.0);
+            Point bottomRight = new Point(desiredSize.Width, desiredSize.Height);
             if (transform != null)
             {
                 // Rotation is removed so that the bounds, ActualViewbox and scrolling follow the
@@ -630,11 +630,11 @@ namespace Cyvivia.Controls
                 Transform withoutRotation = this.RemoveRotation(transform);
                 if (withoutRotation != null)
                 {
-                    point1 = withoutRotation.Transform(point1);
-                    point2 = withoutRotation.Transform(point2);
+                    topLeft = withoutRotation.Transform(topLeft);
+                    bottomRight = withoutRotation.Transform(bottomRight);
                 }
             }
-            return new Rect(point1, point2);
+            return new Rect(topLeft, bottomRight);
         }
 
         private Transform RemoveRotation(Transform transform)
@@ -644,14 +644,14 @@ namespace Cyvivia.Controls
             // existing one, so the applied transform keeps its rotation.
             if (transform is TransformGroup)
             {
-                TransformGroup transformGroup1 = transform as TransformGroup;
-                TransformGroup transformGroup2 = new TransformGroup();
-                foreach (Transform transform1 in transformGroup1.Children)
+                TransformGroup transformGroup = transform as TransformGroup;
+                TransformGroup withoutRotation = new TransformGroup();
+                foreach (Transform component in transformGroup.Children)
                 {
-                    if (!(transform1 is RotateTransform))
-                        transformGroup2.Children.Add(transform1);
+                    if (!(component is RotateTransform))
+                        withoutRotation.Children.Add(component);
                 }
-                result = (Transform)transformGroup2;
+                result = withoutRotation;
             }
             else
                 result = !(transform is RotateTransform) ? transform : (Transform)null;
@@ -788,27 +788,27 @@ namespace Cyvivia.Controls
             // The scroll extent is always 1x1, so viewport and offset are fractions of the
             // content. This matches SetHorizontalOffset and SetVerticalOffset dividing by the
             // extent.
-            var size1 = new Size(1.0, 1.0);
-            var point = new Point(actualViewbox.X, actualViewbox.Y);
-            var size2 = new Size(actualViewbox.Width, actualViewbox.Height);
+            var extent = new Size(1.0, 1.0);
+            var offset = new Point(actualViewbox.X, actualViewbox.Y);
+            var viewport = new Size(actualViewbox.Width, actualViewbox.Height);
 
             bool hasChanges = false;
 
-            if (size2 != this.viewportSize)
+            if (viewport != this.viewportSize)
             {
-                this.viewportSize = size2;
+                this.viewportSize = viewport;
                 hasChanges = true;
             }
 
-            if (size1 != this.extentSize)
+            if (extent != this.extentSize)
             {
-                this.extentSize = size1;
+                this.extentSize = extent;
                 hasChanges = true;
             }
 
-            if (point != this.scrollOffset)
+            if (offset != this.scrollOffset)
             {
-                this.scrollOffset = point;
+                this.scrollOffset = offset;
                 hasChanges = true;
             }
 

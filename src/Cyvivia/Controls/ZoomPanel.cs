@@ -4347,9 +4347,9 @@ namespace Cyvivia.Controls
                         if (!RectGeometry.IsValidSize(_zoomPanelSize))
                             return false;
 
-                        var widthScale = ViewboxLimits.Width / ViewboxLimits.Height;
-                        var viewbox2 = _zoomPanelSize.Width / _zoomPanelSize.Height;
-                        if (widthScale < viewbox2)
+                        var limitsAspectRatio = ViewboxLimits.Width / ViewboxLimits.Height;
+                        var zoomPanelAspectRatio = _zoomPanelSize.Width / _zoomPanelSize.Height;
+                        if (limitsAspectRatio < zoomPanelAspectRatio)
                         {
                             limitedValueWidth = ViewboxLimits.Height;
                             limitedValueHeight = ViewboxLimits.Height;
@@ -4451,10 +4451,10 @@ namespace Cyvivia.Controls
             double xMin, yMin;
             GetStretchScalingsForXandY(actualToDesiredAspectRatio, out xMin, out yMin);
 
-            var cdx = 1 / viewboxToCheck.Width;
-            var cdy = 1 / viewboxToCheck.Height;
+            var viewboxWidthInv = 1 / viewboxToCheck.Width;
+            var viewboxHeightInv = 1 / viewboxToCheck.Height;
 
-            return GetVisibleAreaToUseForViewboxLimits(cdx, xMin, cdy, yMin);
+            return GetVisibleAreaToUseForViewboxLimits(viewboxWidthInv, xMin, viewboxHeightInv, yMin);
         }
 
         /// <summary>
@@ -4721,11 +4721,11 @@ namespace Cyvivia.Controls
                                                      realVisibleArea.Width * _desiredSize.Width,
                                                      realVisibleArea.Height * _desiredSize.Height);
                 
-                var zoomFacotr = GetZoomFactor(realVisibleArea);
+                var zoomFactor = GetZoomFactor(realVisibleArea);
 
                 // The provider's element replaces the ViewboxEx child on every call, so it must
                 // return a new or re-parentable element each time.
-                viewbox.Child = _updateCustomContentDelegate(realVisibleArea, actualSizeVisibleArea, zoomFacotr, _zoomPanelSize);
+                viewbox.Child = _updateCustomContentDelegate(realVisibleArea, actualSizeVisibleArea, zoomFactor, _zoomPanelSize);
 
                 _lastViewboxBeforeUpdateCustomContent = newViewbox;
             }

@@ -266,7 +266,7 @@ namespace Cyvivia.Controls
             {
                 // Content bounds are printed without decimals, while ActualViewbox keeps two
                 // decimals.
-                ActualContentBoundsTextblock.Text = GetRectText2(_actualViewboxEx.ActualContentBounds);
+                ActualContentBoundsTextblock.Text = GetRectTextWithoutDecimals(_actualViewboxEx.ActualContentBounds);
                 ActualViewboxTextblock.Text       = GetRectText(_actualViewboxEx.ActualViewbox);
             }
         }
@@ -277,7 +277,7 @@ namespace Cyvivia.Controls
                                  rect.X, rect.Y, rect.Width, rect.Height);
         }
 
-        private string GetRectText2(Rect rect)
+        private string GetRectTextWithoutDecimals(Rect rect)
         {
             return String.Format(CultureInfo.InvariantCulture, "x:{0:0} y:{1:0} w:{2:0} h:{3:0}",
                                  rect.X, rect.Y, rect.Width, rect.Height);

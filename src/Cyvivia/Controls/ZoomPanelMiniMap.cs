@@ -17,8 +17,8 @@ namespace Cyvivia.Controls
         /// </summary>
         private Rect _lastActualViewboxValue;
 
-        private ZoomPanel.ZoomModeChangedRoutedEventHandler _zoomModeHelperZoomModeChangedHandler;
-        private DependencyPropertyChangedEventHandler _zoomModeHelperCurrentZoomModeChangedHandler;
+        private ZoomPanel.ZoomModeChangedRoutedEventHandler _zoomModeChangedHandler;
+        private DependencyPropertyChangedEventHandler _isEnabledChangedHandler;
         private RoutedEventHandler _viewportLoadedHandler;
 
         /// <summary>
@@ -167,8 +167,8 @@ namespace Cyvivia.Controls
             _viewportLoadedHandler = ZoomPanelMiniMap_TargetZoomPanelLoaded;
             _actualViewboxChangedHandler = TargetZoomPanel_ActualViewboxChanged;
 
-            _zoomModeHelperZoomModeChangedHandler = TargetZoomPanel_ZoomModeChanged;
-            _zoomModeHelperCurrentZoomModeChangedHandler = TargetZoomPanel_CurrentZoomModeChanged;
+            _zoomModeChangedHandler = TargetZoomPanel_ZoomModeChanged;
+            _isEnabledChangedHandler = TargetZoomPanel_IsEnabledChanged;
 
             // Null is the default so moving follows the target ZoomPanel state; see
             // CurrentIsMovingViewboxEnabled.
@@ -249,8 +249,8 @@ namespace Cyvivia.Controls
 
             if (_currentTargetZoomPanel != null)
             {
-                _currentTargetZoomPanel.ZoomModeChanged -= _zoomModeHelperZoomModeChangedHandler; 
-                _currentTargetZoomPanel.IsEnabledChanged -= _zoomModeHelperCurrentZoomModeChangedHandler;
+                _currentTargetZoomPanel.ZoomModeChanged -= _zoomModeChangedHandler; 
+                _currentTargetZoomPanel.IsEnabledChanged -= _isEnabledChangedHandler;
 
                 _currentTargetZoomPanel = null;
             }
@@ -266,8 +266,8 @@ namespace Cyvivia.Controls
                 if (Viewbox != zoomPanel.Viewbox)
                     Viewbox = zoomPanel.Viewbox;
 
-                zoomPanel.ZoomModeChanged += _zoomModeHelperZoomModeChangedHandler;
-                zoomPanel.IsEnabledChanged += _zoomModeHelperCurrentZoomModeChangedHandler;
+                zoomPanel.ZoomModeChanged += _zoomModeChangedHandler;
+                zoomPanel.IsEnabledChanged += _isEnabledChangedHandler;
 
                 _currentTargetZoomPanel = zoomPanel;
             }
@@ -331,7 +331,7 @@ namespace Cyvivia.Controls
         /// IsEnabled changes of the target update the cursor and the mouse event registration, as
         /// ZoomMode changes do.
         /// </summary>
-        private void TargetZoomPanel_CurrentZoomModeChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void TargetZoomPanel_IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (strokeRectangle == null)
                 return;

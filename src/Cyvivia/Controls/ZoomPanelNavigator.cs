@@ -760,19 +760,19 @@ namespace Cyvivia.Controls
             var newZoomFactor = GetUsedZoomFactorValueFromSliderValue(e.NewValue);
 
 
-            var rangeBaseValueChangedRoutedEventArgs = new NavigatorSliderValueChangedRoutedEventArgs(e.OldValue, e.NewValue, this.ZoomFactor, newZoomFactor);
+            var sliderValueChangedArgs = new NavigatorSliderValueChangedRoutedEventArgs(e.OldValue, e.NewValue, this.ZoomFactor, newZoomFactor);
             // Listeners may replace NewZoomFactor in the event args. The value read back from the
             // args is the one that gets applied.
-            RaiseEvent(rangeBaseValueChangedRoutedEventArgs);
+            RaiseEvent(sliderValueChangedArgs);
 
 
             // if new zoom factor is changed then notify the dependency property
-            if (rangeBaseValueChangedRoutedEventArgs.NewZoomFactor != this.ZoomFactor)
+            if (sliderValueChangedArgs.NewZoomFactor != this.ZoomFactor)
             {
                 // With this flag set, the slider is not repositioned from the slider's own value,
                 // and coercion is skipped.
                 _updatingZoomFactor = true;
-                this.ZoomFactor = rangeBaseValueChangedRoutedEventArgs.NewZoomFactor;
+                this.ZoomFactor = sliderValueChangedArgs.NewZoomFactor;
                 _updatingZoomFactor = false;
             }
         }
