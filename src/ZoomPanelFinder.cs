@@ -32,7 +32,7 @@ static class ZoomPanelFinder
             // we walk through panel children (and do not use visual tree because it is about 6-times faster) - children are only direct children without whole visual tree
             foreach (var childElement in (startElement as Panel).Children)
             {
-                foundZoomPanel = FindZoomPanelInTree((UIElement)childElement);
+                foundZoomPanel = FindZoomPanelInTree(childElement);
                 if (foundZoomPanel != null)
                     break;
             }

@@ -25,22 +25,22 @@ namespace Cyvivia.Controls
 
         /// <summary>Identifies the StretchDirection dependency property.</summary>
         /// <returns>The identifier for the StretchDirection dependency property.</returns>
-        public static readonly DependencyProperty StretchDirectionProperty = DependencyProperty.Register("StretchDirection", typeof(StretchDirection), typeof(ViewboxEx), new FrameworkPropertyMetadata((object)StretchDirection.Both, FrameworkPropertyMetadataOptions.AffectsMeasure), new ValidateValueCallback(ViewboxEx.IsValidStretchDirection));
+        public static readonly DependencyProperty StretchDirectionProperty = DependencyProperty.Register("StretchDirection", typeof(StretchDirection), typeof(ViewboxEx), new FrameworkPropertyMetadata(StretchDirection.Both, FrameworkPropertyMetadataOptions.AffectsMeasure), new ValidateValueCallback(ViewboxEx.IsValidStretchDirection));
 
         /// <summary>Identifies the Stretch dependency property.</summary>
         /// <returns>The identifier for the Stretch dependency property.</returns>
-        public static readonly DependencyProperty StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(ViewboxEx), (PropertyMetadata)new FrameworkPropertyMetadata((object)Stretch.Uniform, FrameworkPropertyMetadataOptions.AffectsMeasure));
+        public static readonly DependencyProperty StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(ViewboxEx), new FrameworkPropertyMetadata(Stretch.Uniform, FrameworkPropertyMetadataOptions.AffectsMeasure));
 
         /// <summary>Identifies the Viewbox dependency property.</summary>
         /// <returns>The identifier for the Viewbox dependency property.</returns>
-        public static readonly DependencyProperty ViewboxProperty = DependencyProperty.Register("Viewbox", typeof(Rect), typeof(ViewboxEx), new FrameworkPropertyMetadata((object)ViewboxEx.DefaultViewbox, FrameworkPropertyMetadataOptions.AffectsMeasure), new ValidateValueCallback(ViewboxEx.IsValidViewbox));
+        public static readonly DependencyProperty ViewboxProperty = DependencyProperty.Register("Viewbox", typeof(Rect), typeof(ViewboxEx), new FrameworkPropertyMetadata(ViewboxEx.DefaultViewbox, FrameworkPropertyMetadataOptions.AffectsMeasure), new ValidateValueCallback(ViewboxEx.IsValidViewbox));
 
         /// <summary>Identifies the ViewboxUnits dependency property.</summary>
         /// <returns>The identifier for the ViewboxUnits dependency property.</returns>
-        public static readonly DependencyProperty ViewboxUnitsProperty = DependencyProperty.Register("ViewboxUnits", typeof(BrushMappingMode), typeof(ViewboxEx), new FrameworkPropertyMetadata((object)BrushMappingMode.RelativeToBoundingBox, FrameworkPropertyMetadataOptions.AffectsMeasure), new ValidateValueCallback(ViewboxEx.IsValidViewboxUnits));
+        public static readonly DependencyProperty ViewboxUnitsProperty = DependencyProperty.Register("ViewboxUnits", typeof(BrushMappingMode), typeof(ViewboxEx), new FrameworkPropertyMetadata(BrushMappingMode.RelativeToBoundingBox, FrameworkPropertyMetadataOptions.AffectsMeasure), new ValidateValueCallback(ViewboxEx.IsValidViewboxUnits));
 
         /// <summary>Identifies the RotationAngle dependency property.</summary>
-        public static readonly DependencyProperty RotationAngleProperty = DependencyProperty.Register("RotationAngle", typeof(double), typeof(ViewboxEx), new FrameworkPropertyMetadata((object)0.0, FrameworkPropertyMetadataOptions.AffectsMeasure));
+        public static readonly DependencyProperty RotationAngleProperty = DependencyProperty.Register("RotationAngle", typeof(double), typeof(ViewboxEx), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsMeasure));
 
         /// <summary>
         /// Gets or sets the System.Windows.Controls.StretchDirection, which determines
@@ -50,7 +50,7 @@ namespace Cyvivia.Controls
         public StretchDirection StretchDirection
         {
             get => (StretchDirection)this.GetValue(ViewboxEx.StretchDirectionProperty);
-            set => this.SetValue(ViewboxEx.StretchDirectionProperty, (object)value);
+            set => this.SetValue(ViewboxEx.StretchDirectionProperty, value);
         }
 
         private static bool IsValidStretchDirection(object value)
@@ -67,7 +67,7 @@ namespace Cyvivia.Controls
         public Stretch Stretch
         {
             get => (Stretch)this.GetValue(ViewboxEx.StretchProperty);
-            set => this.SetValue(ViewboxEx.StretchProperty, (object)value);
+            set => this.SetValue(ViewboxEx.StretchProperty, value);
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace Cyvivia.Controls
         public Rect Viewbox
         {
             get => (Rect)this.GetValue(ViewboxEx.ViewboxProperty);
-            set => this.SetValue(ViewboxEx.ViewboxProperty, (object)value);
+            set => this.SetValue(ViewboxEx.ViewboxProperty, value);
         }
 
         private static bool IsValidViewbox(object value)
@@ -94,7 +94,7 @@ namespace Cyvivia.Controls
         public BrushMappingMode ViewboxUnits
         {
             get => (BrushMappingMode)this.GetValue(ViewboxEx.ViewboxUnitsProperty);
-            set => this.SetValue(ViewboxEx.ViewboxUnitsProperty, (object)value);
+            set => this.SetValue(ViewboxEx.ViewboxUnitsProperty, value);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace Cyvivia.Controls
         public double RotationAngle
         {
             get => (double)this.GetValue(ViewboxEx.RotationAngleProperty);
-            set => this.SetValue(ViewboxEx.RotationAngleProperty, (object)value);
+            set => this.SetValue(ViewboxEx.RotationAngleProperty, value);
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace Cyvivia.Controls
         {
             if (this.ActualViewboxChanged == null)
                 return;
-            this.ActualViewboxChanged((object)this, new ActualViewboxChangedEventArgs(oldViewbox, newViewbox));
+            this.ActualViewboxChanged(this, new ActualViewboxChangedEventArgs(oldViewbox, newViewbox));
         }
 
         /// <summary>Constructs a new instance of ViewboxEx.</summary>
@@ -147,8 +147,8 @@ namespace Cyvivia.Controls
         protected override Visual GetVisualChild(int index)
         {
             if (index != 0)
-                throw new ArgumentOutOfRangeException(nameof(index), (object)index, "Out of range");
-            return (Visual)this.ContentContainer;
+                throw new ArgumentOutOfRangeException(nameof(index), index, "Out of range");
+            return this.ContentContainer;
         }
 
         private static bool IsValidViewboxUnits(object value)
@@ -163,7 +163,7 @@ namespace Cyvivia.Controls
             get
             {
                 VisualCollection children = this.ContentContainer.Children;
-                return children.Count != 0 ? children[0] as UIElement : (UIElement)null;
+                return children.Count != 0 ? children[0] as UIElement : null;
             }
             set
             {
@@ -172,7 +172,7 @@ namespace Cyvivia.Controls
                 // the new one is added.
                 if (children.Count != 0)
                     children.Clear();
-                children.Add((Visual)value);
+                children.Add(value);
             }
         }
 
@@ -207,7 +207,7 @@ namespace Cyvivia.Controls
                     // The container is created lazily and registered once as the only visual
                     // child. VisualChildrenCount is always 1 even with no Child, which
                     // GetVisualChild relies on.
-                    this.AddVisualChild((Visual)this.containerVisual);
+                    this.AddVisualChild(this.containerVisual);
                 }
                 return this.containerVisual;
             }
@@ -250,9 +250,9 @@ namespace Cyvivia.Controls
                     return;
                 // The old child's logical parent link must be removed before the visual swap, so
                 // the element can be reparented elsewhere.
-                this.RemoveLogicalChild((object)child);
+                this.RemoveLogicalChild(child);
                 if (value != null)
-                    this.AddLogicalChild((object)value);
+                    this.AddLogicalChild(value);
                 this.ChildElement = value;
                 // A new child changes the desired size and transform, so layout must run again.
                 this.InvalidateMeasure();
@@ -303,8 +303,7 @@ namespace Cyvivia.Controls
             {
                 // The child is measured unconstrained so its natural size drives scaling; the
                 // available size here does not limit it.
-                Size size = new Size(double.PositiveInfinity, double.PositiveInfinity);
-                child.Measure(size);
+                child.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 availableSize = child.DesiredSize;
             }
             else
@@ -350,7 +349,7 @@ namespace Cyvivia.Controls
                 }
                 else
                 {
-                    this.ContentTransform = (Transform)null;
+                    this.ContentTransform = null;
                     // Content with an invalid desired size gets no transform, and the actual
                     // viewbox is reported as empty.
                     this.actualViewbox = Rect.Empty;
@@ -532,20 +531,20 @@ namespace Cyvivia.Controls
             // around the viewbox center in unscaled content space before scaling and translation
             // apply.
             if (rotationAngle != 0.0)
-                transformGroup.Children.Add((Transform)new RotateTransform(rotationAngle, viewboxCenter.X / scaleX, viewboxCenter.Y / scaleY));
+                transformGroup.Children.Add(new RotateTransform(rotationAngle, viewboxCenter.X / scaleX, viewboxCenter.Y / scaleY));
             if (scaleX != 1.0 || scaleY != 1.0)
-                transformGroup.Children.Add((Transform)new ScaleTransform(scaleX, scaleY));
+                transformGroup.Children.Add(new ScaleTransform(scaleX, scaleY));
             if (x != 0.0 || y != 0.0)
-                transformGroup.Children.Add((Transform)new TranslateTransform(x, y));
+                transformGroup.Children.Add(new TranslateTransform(x, y));
             Transform transform;
             // Identity components are skipped. A null transform means no transform, and a lone
             // component is used directly instead of a group.
             if (transformGroup.Children.Count == 0)
-                transform = (Transform)null;
+                transform = null;
             else if (transformGroup.Children.Count == 1)
                 transform = transformGroup.Children[0];
             else
-                transform = (Transform)transformGroup;
+                transform = transformGroup;
             return transform;
         }
 
@@ -654,7 +653,7 @@ namespace Cyvivia.Controls
                 result = withoutRotation;
             }
             else
-                result = !(transform is RotateTransform) ? transform : (Transform)null;
+                result = !(transform is RotateTransform) ? transform : null;
             return result;
         }
 
