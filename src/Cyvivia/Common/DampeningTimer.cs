@@ -195,7 +195,7 @@ namespace Cyvivia.Common
 					// One second is 10,000,000 ticks of 100 ns, so 60 per second gives 166666
 					// ticks (integer division). A zero or negative rate keeps the previous
 					// interval.
-					_ticksBetweenAnimations = (10000000 / _desiredTicksPerSecond);
+					_ticksBetweenAnimations = (TimeSpan.TicksPerSecond / _desiredTicksPerSecond);
 				}
             }
         }

@@ -190,7 +190,7 @@ namespace Cyvivia.Common
 
                 if (_desiredTicksPerSecond > 0)
                 {
-					_ticksBetweenAnimations = (10000000 / _desiredTicksPerSecond);
+					_ticksBetweenAnimations = (TimeSpan.TicksPerSecond / _desiredTicksPerSecond);
 				}
             }
         }

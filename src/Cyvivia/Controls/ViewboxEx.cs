@@ -233,7 +233,7 @@ namespace Cyvivia.Controls
                 rect = this.GetRelativeViewboxRect(desiredSize, this.Viewbox);
             }
             else
-                rect = new Rect(0.0, 0.0, 1.0, 1.0);
+                rect = ViewboxEx.DefaultViewbox;
             
             return rect;
         }
@@ -509,7 +509,7 @@ namespace Cyvivia.Controls
             Rect rect;
             // An empty viewbox or empty content falls back to showing the whole content.
             if (viewbox.IsEmpty || contentSize.IsEmpty)
-                rect = new Rect(0.0, 0.0, 1.0, 1.0);
+                rect = ViewboxEx.DefaultViewbox;
             else if (this.ViewboxUnits == BrushMappingMode.Absolute)
                 rect = new Rect(viewbox.X / contentSize.Width, viewbox.Y / contentSize.Height, viewbox.Width / contentSize.Width, viewbox.Height / contentSize.Height);
             else

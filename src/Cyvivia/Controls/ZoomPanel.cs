@@ -2262,7 +2262,7 @@ namespace Cyvivia.Controls
                             oldViewbox.Width / newViewbox.Width, 
                             oldViewbox.Height / newViewbox.Height);
 
-                        animationTo = new Rect(0, 0, 1, 1);
+                        animationTo = ViewboxEx.DefaultViewbox;
                     }
                     else
                     {
@@ -2277,7 +2277,7 @@ namespace Cyvivia.Controls
                             UpdateCustomContent(_currentViewbox);
 
                             // We need to animate the viewbox that will be multiplied with the ViewboxEx size
-                            animationFrom = new Rect(0, 0, 1, 1);
+                            animationFrom = ViewboxEx.DefaultViewbox;
 
                             animationTo = new Rect((newViewbox.X - oldViewbox.X) / oldViewbox.Width,
                                 (newViewbox.Y - oldViewbox.Y) / oldViewbox.Height,
@@ -2286,7 +2286,7 @@ namespace Cyvivia.Controls
                         }
                         else
                         {
-                            animationFrom = new Rect(0, 0, 1, 1);
+                            animationFrom = ViewboxEx.DefaultViewbox;
                             animationTo = new Rect((newViewbox.X - oldViewbox.X) / oldViewbox.Width,
                                 (newViewbox.Y - oldViewbox.Y) / oldViewbox.Height,
                                 newViewbox.Width / oldViewbox.Width,
@@ -2981,7 +2981,7 @@ namespace Cyvivia.Controls
                 // mode it always shows the rendered content relative to 0 0 1 1.
                 if (_isLoaded)
                 {
-                    viewbox.Viewbox = new Rect(0, 0, 1, 1);
+                    viewbox.Viewbox = ViewboxEx.DefaultViewbox;
                     InvalidateVisual();
                 }
             }
@@ -3792,7 +3792,7 @@ namespace Cyvivia.Controls
                 if (_lastViewboxBeforeUpdateCustomContent != _currentViewbox)
                     UpdateCustomContent(_currentViewbox);
 
-                viewbox.Viewbox = new Rect(0, 0, 1, 1);
+                viewbox.Viewbox = ViewboxEx.DefaultViewbox;
             }
             else
             {
