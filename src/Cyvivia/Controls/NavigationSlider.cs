@@ -27,7 +27,7 @@ namespace Cyvivia.Controls
         public override void OnApplyTemplate()
         {
             // We need to add common zoom panel resources manually because we cannot use
-            //    <ResourceDictionary Source="pack://application:,,,/Cyvivia.Common;;;Component/Themes/ZoomPanel/CommonResources.xaml" />
+            //    <ResourceDictionary Source="pack://application:,,,/Cyvivia.Common;component/Themes/ZoomPanel/CommonResources.xaml" />
             // because we get the error "A resource with the name 'ZoomPanelVerticalNavigator_Slider'" has already been added to the dictionary."
             // this is probably because CommonResources.xaml is also added in ZoomPanel/ZoomPanel.xaml.
 

@@ -674,7 +674,7 @@ namespace Cyvivia.Controls
 
         #endregion
 
-        #region ViewboxLimits & ViewboxMinSizeu & IsViewboxLimited Dependency Property Changed Callbacks
+        #region ViewboxLimits & ViewboxMinSize & IsViewboxLimited Dependency Property Changed Callbacks
 
         private static void ViewboxLimitsPropertyChangedCallback(DependencyObject zoomPanel, DependencyPropertyChangedEventArgs e)
         {
@@ -1109,7 +1109,7 @@ namespace Cyvivia.Controls
         [Category("Misc"), Browsable(true), Bindable(true), Description("Gets or sets the System.Size that limits the Viewbox minimum size used by ZoomPanel if IsViewboxLimited property is true.")]
         public Size ViewboxMinSize
         {
-            get { return (Size)GetValue(ViewboxMinSizeProperty); ; }
+            get { return (Size)GetValue(ViewboxMinSizeProperty); }
             set { SetValue(ViewboxMinSizeProperty, value); }
         }
 
@@ -1119,7 +1119,7 @@ namespace Cyvivia.Controls
         [Category("Misc"), Browsable(true), Bindable(true), Description("Gets or sets a Boolean value that specifies if ViewboxLimits is used to limit the ZoomPanel.")]
         public bool IsViewboxLimited
         {
-            get { return (bool)GetValue(IsViewboxLimitedProperty); ; }
+            get { return (bool)GetValue(IsViewboxLimitedProperty); }
             set { SetValue(IsViewboxLimitedProperty, value); }
         }
 

@@ -151,7 +151,7 @@ namespace Cyvivia.Controls
                     return false;
 
                 // An explicit true enables moving even when the ZoomPanel is disabled or its
-                // ZoomMode is Disabled. Explicit false disables moving, and null follows the
+                // ZoomMode is None. Explicit false disables moving, and null follows the
                 // panel.
                 if (IsMovingViewboxEnabled.HasValue && IsMovingViewboxEnabled.Value) // MiniMap is enabled -> move enabled
                     return true;

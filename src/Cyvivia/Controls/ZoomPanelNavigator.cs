@@ -278,7 +278,7 @@ namespace Cyvivia.Controls
         }
 
         /// <summary>
-        /// Get or sets MinZoomFactor.a<br />
+        /// Get or sets MinZoomFactor.
         /// </summary>
         public static readonly DependencyProperty MinZoomFactorProperty =
             DependencyProperty.Register("MinZoomFactor", typeof(double), typeof(ZoomPanelNavigator),
@@ -325,7 +325,7 @@ namespace Cyvivia.Controls
         }
 
         /// <summary>
-        /// Get or sets MaxZoomFactor.a<br />
+        /// Get or sets MaxZoomFactor.
         /// </summary>
         public static readonly DependencyProperty MaxZoomFactorProperty =
             DependencyProperty.Register("MaxZoomFactor", typeof(double), typeof(ZoomPanelNavigator),
