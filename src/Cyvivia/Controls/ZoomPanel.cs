@@ -85,7 +85,7 @@ namespace Cyvivia.Controls
         private Size _desiredSize;
 
         private Rect _relativeVisibleArea;
-        private Rect _visibleAreaSize;
+        private Rect _absoluteVisibleArea;
 
         private UIElement _contentWithChangedBitmapScalingMode;
         private BitmapScalingMode _oldBitmapMode;
@@ -4643,7 +4643,7 @@ namespace Cyvivia.Controls
             var result = CalculateVisibleArea(out relativeVisibleArea, out absoluteVisibleArea);
 
             _relativeVisibleArea = relativeVisibleArea;
-            _visibleAreaSize = absoluteVisibleArea;
+            _absoluteVisibleArea = absoluteVisibleArea;
 
             return result;
         }
